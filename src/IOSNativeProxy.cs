@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Proxy to handle native requests on iOS
+/// </summary>
+public class IOSNativeProxy : MonoBehaviour
+{
+}
