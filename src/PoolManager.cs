@@ -249,6 +249,15 @@ public class PoolManager
 	/// <param name="prefabName">Resource path of the prefab that is used to create the pool</param>
 	public void Destroy(string prefabName)
 	{
+		PooledRessource pool = null;
+		if (_pools.TryGetValue(prefabName, out pool))
+		{
+			while (pool.pool.Count > 0)
+			{
+				GameObject.Destroy(pool.pool.Dequeue());
+			}
+			_pools.Remove(prefabName);
+		}
 	}
 
 	public void DestroyAll(bool destroyGameObjects = true, bool destroyIssued = false)

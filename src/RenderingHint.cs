@@ -13,11 +13,17 @@ public class RenderingHint : MonoBehaviour
 
 		if (Recursive)
 		{
-			// Only direct children are covered, not deeper descendants.
-			for (int index = 0; index < transform.childCount; index++)
-			{
-				InitRendering(transform.GetChild(index).gameObject);
-			}
+			InitChildren(transform);
+		}
+	}
+
+	// Covers every descendant, not only direct children.
+	private void InitChildren(Transform parent)
+	{
+		for (int index = 0; index < parent.childCount; index++)
+		{
+			InitRendering(parent.GetChild(index).gameObject);
+			InitChildren(parent.GetChild(index));
 		}
 	}
 
