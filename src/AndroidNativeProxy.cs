@@ -192,9 +192,8 @@ public class AndroidNativeProxy : MonoBehaviour
 
 	public void AskForAndroidPermission(string permission)
 	{
-		// Unlike CheckAndroidPermission, the name is passed as given, without the
-		// "android.permission." prefix.
-		string[] t = new[] { permission };
+		// Takes the bare name and prefixes it, as CheckAndroidPermission does.
+		string[] t = new[] { "android.permission." + permission };
 		int requestCode = Mathf.FloorToInt(HypercubeUtils.RandomFloat(1000, 0));
 		using (AndroidJavaClass HyperCube = new AndroidJavaClass("com.syvilia.hypercube.Utils"))
 		{

@@ -42,8 +42,11 @@ public class NativeFeaturesManager
 
 		if (uid == "cd9e459ea708a948d5c2f5a6ca8838cf" || SystemInfo.deviceModel == "LOGICOM L-EMENT 741")
 		{
-			// The random id lives only in a static field: stable within one process run,
-			// regenerated after each restart.
+			// The random id is kept in PlayerPrefs, so a device keeps the same id across restarts.
+			if (string.IsNullOrEmpty(_randomId))
+			{
+				_randomId = PlayerPrefs.GetString(RandomIdKey);
+			}
 			if (string.IsNullOrEmpty(_randomId))
 			{
 				string chars = "0123456789" + "abcdef";
@@ -52,6 +55,8 @@ public class NativeFeaturesManager
 				{
 					_randomId += chars[UnityEngine.Random.Range(0, chars.Length)];
 				}
+				PlayerPrefs.SetString(RandomIdKey, _randomId);
+				PlayerPrefs.Save();
 			}
 			return _randomId;
 		}
@@ -183,9 +188,9 @@ public class NativeFeaturesManager
 	/// <param name="notif">The notification model containing the content of the notif</param>
 	public void ScheduleLocalNotif(int notifId, LocalNotificationModel notif)
 	{
-		// Priority 0, vibration, sound and wake are always on here, and foreground display is
-		// always off.
-		AndroidNativeProxy.Instance.ScheduleLocalNotification(notifId, notif.Title, notif.BodyMessage, notif.GetSecondsBeforeNotif(), 0, true, true, true, false);
+		// Priority 0 and wake on, foreground display off; vibration and sound follow the settings.
+		AndroidNativeProxy.Instance.ScheduleLocalNotification(notifId, notif.Title, notif.BodyMessage, notif.GetSecondsBeforeNotif(), 0,
+			HyperCubeSettings.Instance.EnableVibrationForNotifications, HyperCubeSettings.Instance.EnableSoundForNotifications, true, false);
 	}
 
 	public void RegisterForNotifications()
@@ -201,9 +206,8 @@ public class NativeFeaturesManager
 	{
 		string languageCode = null;
 		languageCode = AndroidNativeProxy.Instance.GetLanguageCode();
-		// Case-insensitive substring test: any code containing "in" is replaced by "id" before the
-		// two-letter cut.
-		if (languageCode.ToLower().Contains("in")) //triggered by samsung s8 language
+		// The legacy Indonesian code "in" (e.g. "in_ID") is replaced by "id" before the two-letter cut.
+		if (languageCode.ToLower().StartsWith("in")) //triggered by samsung s8 language
 		{
 			languageCode = "id";
 		}
@@ -215,4 +219,5 @@ public class NativeFeaturesManager
 	}
 
 	private static string _randomId;
+	private const string RandomIdKey = "HyperCubeRandomDeviceId";
 }

@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using Newtonsoft.Json;
+
+/// <summary>
+/// The game's own part of the save.
+/// </summary>
+public class GameProgressData
+{
+	/// <summary>
+	/// Resource path of the character prefab.
+	/// </summary>
+	[JsonProperty("selectedCharacter")]
+	public string SelectedCharacter = "Indy";
+
+	/// <summary>
+	/// Backgrounds the player has reached; the first one is always there.
+	/// </summary>
+	[JsonProperty("unlockedBGs")]
+	public List<int> UnlockedBGs = new List<int> { 0 };
+
+	public void AddBG(int bg)
+	{
+		if (!UnlockedBGs.Contains(bg))
+		{
+			UnlockedBGs.Add(bg);
+		}
+	}
+}

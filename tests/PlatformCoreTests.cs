@@ -1,0 +1,259 @@
+using System;
+using System.Globalization;
+using System.IO;
+using CloudOnce;
+using GameAnalyticsSDK;
+using UnityEngine;
+using UnityEngine.Android;
+using UnityEngine.UI;
+using Xunit;
+
+public class PlatformCoreTests : EngineTest
+{
+	/// <summary>The platform object with the components these jobs run through, set up then activated.</summary>
+	static GameObject Platform()
+	{
+		var go = new GameObject("HyperCuberGO");
+		go.SetActive(false);
+		go.AddComponent<CallbackInvoker>();
+		go.AddComponent<AchievementsManager>();
+		go.AddComponent<AndroidNativeProxy>();
+		go.SetActive(true);
+		return go;
+	}
+
+	string SavePath(string name) { return Path.Combine(DataPath, name); }
+
+	[Fact]
+	public void SaveSurvivesRestartAndFallsBackToItsBackup()
+	{
+		HyperCubeSaveManager.Instance.GameSaveContainer.CurrencyAmount = 42;
+		HyperCubeSaveManager.Instance.SaveToDisk();
+		HyperCubeSaveManager.Instance.GameSaveContainer.CurrencyAmount = 43;
+		HyperCubeSaveManager.Instance.SaveToDisk();
+
+		EngineHost.Reset(DataPath);
+		Assert.Equal(43L, (long)HyperCubeSaveManager.Instance.GameSaveContainer.CurrencyAmount);
+		Assert.Equal(new[] { 0 }, HyperCubeSaveManager.Instance.GameSaveContainer.GameSave.UnlockedBGs);
+
+		// Main save missing: the backup (the save before the last) comes back, and is copied in place.
+		File.Delete(SavePath("GameSave.wtf"));
+		EngineHost.Reset(DataPath);
+		Assert.Equal(42L, (long)HyperCubeSaveManager.Instance.GameSaveContainer.CurrencyAmount);
+		Assert.Contains(GameAnalytics.RecordedEvents, e => e.Contains("SaveRestoredFromBackup : Save File missing"));
+		Assert.True(File.Exists(SavePath("GameSave.wtf")));
+
+		File.WriteAllText(SavePath("GameSave.wtf"), "{ not json");
+		EngineHost.Reset(DataPath);
+		Assert.Equal(42L, (long)HyperCubeSaveManager.Instance.GameSaveContainer.CurrencyAmount);
+		Assert.Contains(GameAnalytics.RecordedEvents, e => e.Contains("Save File corrupt"));
+
+		File.Delete(SavePath("GameSave.wtf"));
+		File.Delete(SavePath("GameSave_old.wtf"));
+		EngineHost.Reset(DataPath);
+		Assert.Equal(0L, (long)HyperCubeSaveManager.Instance.GameSaveContainer.CurrencyAmount);
+		Assert.Equal("Indy", HyperCubeSaveManager.Instance.GameSaveContainer.GameSave.SelectedCharacter);
+		Assert.True(File.Exists(SavePath("GameSave.wtf")));
+	}
+
+	[Fact]
+	public void AchievementsLoadCompleteAndAreTakenBack()
+	{
+		Platform();
+		bool loaded = false;
+		AchievementsManager.Instance.LoadAchievementsDefinition(p => loaded = true);
+		Assert.False(loaded);
+		EngineHost.Step(0.02f);
+		Assert.True(loaded);
+		Achievement coins = AchievementsManager.Instance.GetAchievementByID("coins_50");
+		Assert.Equal("pickCoin", coins.Signal);
+
+		Cloud.SignIn(ok => { });
+		var progression = HyperCubeSaveManager.Instance.GameSaveContainer.AchievementsProgression;
+		progression.UpdateAchievement("pickCoin", 30);
+		Assert.False(progression.IsAchievementCompleted("coins_50"));
+		progression.UpdateAchievement("pickCoin", 20);
+		Assert.True(progression.IsAchievementCompleted("coins_50"));
+		Assert.Equal(100, Cloud.AchievementProgress["ach_coins_50"]);
+		Cloud.AchievementProgress.Clear();
+		progression.UpdateAchievement("pickCoin", 1);
+		Assert.Empty(Cloud.AchievementProgress);
+		Assert.Equal(51, progression.GetValueOfAchievementCounter("pickCoin"));
+
+		// An absolute value only goes down with allowLower, which takes a completed one back.
+		progression.UpdateAchievement("unlockedBGs", 4, true);
+		progression.UpdateAchievement("unlockedBGs", 2, true);
+		Assert.Equal(4, progression.GetValueOfAchievementCounter("unlockedBGs"));
+		progression.UpdateAchievement("unlockedBGs", 2, true, true);
+		Assert.False(progression.IsAchievementCompleted("all_backgrounds"));
+		Assert.Equal(0, Cloud.AchievementProgress["ach_all_backgrounds"]);
+
+		Cloud.AchievementProgress.Clear();
+		progression.RefreshAchievementsComplitionOnSocialPlatforms();
+		Assert.Equal(100, Cloud.AchievementProgress["ach_coins_50"]);
+		Assert.Single(Cloud.AchievementProgress);
+	}
+
+	[Fact]
+	public void LocalizationFollowsDeviceThenChoice()
+	{
+		Platform();
+		CultureInfo before = CultureInfo.CurrentCulture;
+		try
+		{
+			CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+			bool called = false;
+			LocalizationManager.Instance.LoadLocalization(p => called = true);
+			Assert.True(called);
+			Assert.Equal("fr", LocalizationManager.Instance.LanguageCodeSuffix);
+			Assert.Equal("Aucun achat à restaurer.", LocalizationManager.Instance.Localize("restore_nopurchase"));
+			Assert.Equal("no_such_key", LocalizationManager.Instance.Localize("no_such_key"));
+
+			LocalizationManager.Instance.LoadLocalization("en");
+			EngineHost.Reset(DataPath);
+			Platform();
+			LocalizationManager.Instance.LoadLocalization(p => { });
+			Assert.Equal("en", LocalizationManager.Instance.LanguageCodeSuffix);
+
+			LocalizationManager.Instance.LoadLocalization("xx");
+			Assert.Equal("en", LocalizationManager.Instance.LanguageCodeSuffix);
+			Assert.Equal("OK", LocalizationManager.Instance.Localize("ok_button"));
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = before;
+		}
+	}
+
+	[Fact]
+	public void AdSpaceComesBackAfterItsPlays()
+	{
+		LocalRegistry registry = LocalRegistryManager.GetLocalRegistry();
+		Assert.True(registry.Config.IsAdSpaceActive("interstitial_gameover"));
+		Assert.False(registry.Config.IsAdSpaceActive("no_such_space"));
+		registry.SetLastAdDisplay("interstitial_gameover");
+		registry.LastPlayIdx += 2;
+		Assert.False(registry.Config.IsAdSpaceActive("interstitial_gameover"));
+		registry.LastPlayIdx++;
+		Assert.True(registry.Config.IsAdSpaceActive("interstitial_gameover"));
+	}
+
+	[Fact]
+	public void NotificationSecondsCountToItsDayAndTime()
+	{
+		DateTime due = DateTime.Now.AddDays(2).AddMinutes(30);
+		var notif = new LocalNotificationModel { NumberOfDaysBeforeNotif = 2, timeOfNotification = due.Hour + ":" + due.Minute };
+		Assert.InRange(notif.GetSecondsBeforeNotif(), (due - DateTime.Now).TotalSeconds - 61, (due - DateTime.Now).TotalSeconds);
+		notif.CreationDate = DateTime.Now.AddDays(-3);
+		Assert.True(notif.GetSecondsBeforeNotif() <= 0);
+	}
+
+	[Fact]
+	public void DeviceIdComesFromThePhoneAndStays()
+	{
+		Platform();
+		string androidId = NativeFeaturesManager.Instance.GetDeviceUID();
+		Assert.Equal(File.ReadAllText(SavePath("android_id")), androidId);
+
+		// No ANDROID_ID nor MAC address: a random id, the same after a restart.
+		EngineHost.Reset(DataPath);
+		Platform();
+		AndroidPhone.HasAndroidId = AndroidPhone.HasMacAddress = false;
+		string randomId = NativeFeaturesManager.Instance.GetDeviceUID();
+		Assert.Matches("^[0-9a-f]{32}$", randomId);
+		EngineHost.Reset(DataPath);
+		Platform();
+		AndroidPhone.HasAndroidId = AndroidPhone.HasMacAddress = false;
+		Assert.Equal(randomId, NativeFeaturesManager.Instance.GetDeviceUID());
+	}
+
+	[Fact]
+	public void LanguageCodeKeepsEnglishOfIndiaAndMendsLegacyIndonesian()
+	{
+		Platform();
+		CultureInfo before = CultureInfo.CurrentCulture;
+		try
+		{
+			CultureInfo.CurrentCulture = new CultureInfo("en-IN");
+			Assert.Equal("en", NativeFeaturesManager.Instance.GetDeviceLanguageCode());
+			CultureInfo.CurrentCulture = new CultureInfo("id-ID");
+			Assert.Equal("in_ID", AndroidNativeProxy.Instance.GetLanguageCode());
+			Assert.Equal("id", NativeFeaturesManager.Instance.GetDeviceLanguageCode());
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = before;
+		}
+	}
+
+	[Fact]
+	public void ShareSendsTextAndImages()
+	{
+		Platform();
+		NativeFeaturesManager.Instance.SocialShare("Share", "my score", "GameX");
+		var cam = new GameObject("Cam").AddComponent<Camera>();
+		NativeFeaturesManager.Instance.SocialShare("Share", cam, 8, 4, "GameX");
+		NativeFeaturesManager.Instance.SocialShare("Share", null, (Texture2D)null, "GameX");
+
+		Assert.Equal(2, AndroidPhone.Shared.Count);
+		Assert.Equal("my score", AndroidPhone.Shared[0].Text);
+		Assert.Null(AndroidPhone.Shared[0].Image);
+		Assert.Equal("gamex", AndroidPhone.Shared[0].GameId);
+		var png = new Texture2D(1, 1);
+		png.LoadImage(AndroidPhone.Shared[1].Image);
+		Assert.Equal(8, png.width);
+	}
+
+	[Fact]
+	public void PermissionIsCheckedAskedAndAnswered()
+	{
+		Platform();
+		AndroidNativeProxy.Instance.CheckAndroidPermission("CAMERA");
+		Assert.Contains("Has permission : android.permission.CAMERA ? False", Log.ToString());
+		AndroidNativeProxy.Instance.AskForAndroidPermission("CAMERA");
+		Assert.Contains("Received native answer : ", Log.ToString());
+		Assert.Contains("android.permission.CAMERA;granted", Log.ToString());
+		AndroidNativeProxy.Instance.CheckAndroidPermission("CAMERA");
+		Assert.Contains("Has permission : android.permission.CAMERA ? True", Log.ToString());
+	}
+
+	[Fact]
+	public void NotificationScheduledWithTheSettingsAndCancelled()
+	{
+		Platform();
+		HyperCubeSettings.Instance.EnableVibrationForNotifications = false;
+		HyperCubeSettings.Instance.EnableSoundForNotifications = true;
+		var notif = new LocalNotificationModel { Title = "T", BodyMessage = "B", NumberOfDaysBeforeNotif = 1, timeOfNotification = "12:0" };
+		NativeFeaturesManager.Instance.ScheduleLocalNotif(1000, notif);
+
+		AndroidPhone.Notification scheduled = AndroidPhone.Scheduled[1000];
+		Assert.False(scheduled.Vibration);
+		Assert.True(scheduled.Sound);
+		Assert.True(scheduled.Delay > 0);
+		AndroidNativeProxy.Instance.CancelScheduledLocalNotification(1000);
+		Assert.Empty(AndroidPhone.Scheduled);
+	}
+
+	[Fact]
+	public void PoppingTextBlinksThenEndsOnItsColour()
+	{
+		var root = new GameObject("Popping");
+		var text = new GameObject("Text").AddComponent<Text>();
+		text.transform.SetParent(root.transform);
+		var popping = root.AddComponent<PoppingTextScript>();
+		var red = new Color(1, 0, 0);
+
+		popping.SetColor(red, true);
+		Assert.Equal(red, text.color);
+		EngineHost.Run(0.12f, 0.02f);
+		Assert.Equal(new Color(1, 1, 0), text.color);
+		EngineHost.Run(0.12f, 0.02f);
+		Assert.Equal(red, text.color);
+		EngineHost.Run(0.12f, 0.02f);
+		Assert.Equal(new Color(1, 1, 0), text.color);
+
+		popping.SetColor(red, false);
+		EngineHost.Run(0.3f, 0.02f);
+		Assert.Equal(red, text.color);
+	}
+}
