@@ -12,6 +12,8 @@ public class GameConfig
 	public string RatingUrl;
 	public double RatingDelayHours;
 	public int CoinsSegmentRate = 3;
+	public string CrossPromoUrl;
+	public List<Offer> Offers = new List<Offer>();
 
 	/// <summary>
 	/// The ad spaces, each with the number of plays that must pass between two of its displays.

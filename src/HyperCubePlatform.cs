@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using GameAnalyticsSDK;
+using SocialPlatforms;
 
 /// <summary>
 /// Hyper cube platform.
@@ -438,6 +439,7 @@ public class HyperCubePlatform : MonoBehaviour {
 	
 	public void DisplayRequestNotifications(CallbackInvoker.EventCallback requestCallback = null)
 	{
+		HyperCubeCanvas.Instance.DisplayRequestNotifications(requestCallback);
 	}
 	
 	/// <summary>
@@ -853,11 +855,12 @@ public class HyperCubePlatform : MonoBehaviour {
 
     public void PurchaseOffer(Offer offer, OfferCompleteDelegate callback)
     {
+        InAppManager.Instance.PurchaseOffer(offer, callback);
     }
 
     public bool HasPurchaseNonConsumableOffer(Offer offer)
     {
-        return false;
+        return InAppManager.Instance.HasPurchaseNonConsumableOffer(offer);
     }
 
     

@@ -18,8 +18,38 @@ public abstract class EngineTest : IDisposable
 		EngineHost.Reset(DataPath, 1);
 	}
 
+	Backend.BackendServer _server;
+
+	/// <summary>The game's server stand-in on a free port, with the settings pointed at it.</summary>
+	protected Backend.BackendServer Server
+	{
+		get
+		{
+			if (_server == null) _server = Backend.BackendServer.OnFreePort();
+			HyperCubeSettings.Instance.BackendURL = _server.Url;
+			return _server;
+		}
+	}
+
+	/// <summary>The platform object built as the scene has it, initialized, with its frames run.</summary>
+	protected void StartPlatform()
+	{
+		Backend.BackendServer server = Server;
+		SceneBuilder.BuildPlatform();
+		bool done = false;
+		HyperCubePlatform.Instance.InitPlatform(p => done = true);
+		RunUntil(() => done && server.Saves.Count > 0);
+	}
+
+	protected static void RunUntil(Func<bool> condition, int maxFrames = 1200)
+	{
+		for (int i = 0; i < maxFrames && !condition(); i++) EngineHost.Step(1f / 60f);
+		Assert.True(condition(), "condition not met in " + maxFrames + " frames");
+	}
+
 	public virtual void Dispose()
 	{
+		if (_server != null) _server.Dispose();
 		EngineHost.Log = Console.Out;
 		Directory.Delete(DataPath, true);
 	}
