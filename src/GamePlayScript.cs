@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using DG.Tweening;
-using Opencoding.Console;
 using UnityEngine.UI;
 
 public class GamePlayScript : MonoBehaviour
@@ -158,7 +157,7 @@ public class GamePlayScript : MonoBehaviour
     public float MusicFrequencyHighPass
     {
         get { return MusicHighPass.cutoffFrequency; }
-        set { }
+        set { MusicHighPass.cutoffFrequency = value; }
     }
 
     public void FadeMusicFrequency(bool inGame, float duration = 0.5f)
@@ -1005,7 +1004,7 @@ public class GamePlayScript : MonoBehaviour
             if (_patterns[i].AppearAt <= _segmentsCount)
             {
                 globalPattern++;
-                if (globalPattern >= randomPick)
+                if (globalPattern > randomPick)
                 {
                     return _patterns[i];
                 }
@@ -1105,7 +1104,7 @@ public class GamePlayScript : MonoBehaviour
 
 
             torchPosition = torchPosition + (segmentDirection1 * UnityEngine.Random.Range(4f, 7f)) - (segmentDirection2 * UnityEngine.Random.Range(0f, 2f));
-            GameObject torch = BGPools[CurrentBG].TorchesPool.Instanciate();
+            GameObject torch = BGPools[CurrentBG].TorchesPool.Instantiate();
             torch.transform.SetParent(this.transform, false);
             torch.transform.localPosition = torchPosition;
             torch.SetActive(true);
@@ -1517,7 +1516,7 @@ public class GamePlayScript : MonoBehaviour
             case BlockType.sawBlock:
             case BlockType.fallingBlock:
             case BlockType.movingBlock:
-                go = BGPools[bg].BlockPool.Instanciate();
+                go = BGPools[bg].BlockPool.Instantiate();
                 break;
             case BlockType.stairs:
             case BlockType.sawStairs:

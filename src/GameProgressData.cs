@@ -18,6 +18,18 @@ public class GameProgressData
 	[JsonProperty("unlockedBGs")]
 	public List<int> UnlockedBGs = new List<int> { 0 };
 
+	[JsonProperty("tutorialDone")]
+	public bool TutorialDone;
+
+	/// <summary>
+	/// Progress of each unfinished mission, by id.
+	/// </summary>
+	[JsonProperty("missionProgress")]
+	public Dictionary<string, int> MissionProgress = new Dictionary<string, int>();
+
+	[JsonProperty("completedMissions")]
+	public List<string> CompletedMissions = new List<string>();
+
 	public void AddBG(int bg)
 	{
 		if (!UnlockedBGs.Contains(bg))

@@ -39,6 +39,7 @@ public abstract class EngineTest : IDisposable
 		bool done = false;
 		HyperCubePlatform.Instance.InitPlatform(p => done = true);
 		RunUntil(() => done && server.Saves.Count > 0);
+		EngineHost.Run(0.5f);
 	}
 
 	protected static void RunUntil(Func<bool> condition, int maxFrames = 1200)

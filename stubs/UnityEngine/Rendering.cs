@@ -239,7 +239,7 @@ namespace UnityEngine
 		public void SetFloat(string name, float value) { _parameters[name] = value; }
 		public float GetFloat(string name) { object v; return _parameters.TryGetValue(name, out v) ? (float)v : 0f; }
 		public void SetTrigger(string name) { _parameters[name] = true; }
-		public void Play(string stateName) { currentState = stateName; }
+		public void Play(string stateName, int layer = -1) { currentState = stateName; }
 	}
 
 	public class AudioSource : Behaviour
