@@ -57,13 +57,13 @@ public static class SceneBuilder
 		"Saw", "Cactus", "FireballHit", "Coin", "BlockFalls", "Continue", "FireBall", "Scream"
 	};
 
-	/// <summary>The tutorial's time warps (x, z, going right, for the double jump): its corners and traps.</summary>
+	/// <summary>The tutorial's time warps (x, z, going right, for the double jump): its corners and traps, up to
+	/// the last stretch, so that time runs at its pace again when the tutorial completes.</summary>
 	static readonly float[,] TimeWarps =
 	{
 		{ 13.6f, 17f, 0, 0 }, { 13.6f, 37.4f, 1, 0 }, { 20.5f, 37.4f, 0, 0 }, { 34f, 37.4f, 0, 0 }, { 34f, 57.8f, 1, 0 },
 		{ 41f, 57.8f, 0, 0 }, { 44.5f, 57.8f, 0, 1 }, { 54.4f, 57.8f, 0, 0 }, { 54.4f, 71.4f, 1, 0 }, { 68f, 71.4f, 0, 0 },
-		{ 68f, 78.2f, 1, 0 }, { 68f, 88.4f, 1, 0 }, { 75.5f, 88.4f, 0, 0 }, { 78.5f, 88.4f, 0, 1 }, { 88.4f, 88.4f, 0, 0 },
-		{ 88.4f, 98.6f, 1, 0 }, { 105.4f, 98.6f, 0, 0 }
+		{ 68f, 78.2f, 1, 0 }, { 68f, 88.4f, 1, 0 }, { 75.5f, 88.4f, 0, 0 }, { 78.5f, 88.4f, 0, 1 }, { 88.4f, 88.4f, 0, 0 }
 	};
 
 	/// <summary>
