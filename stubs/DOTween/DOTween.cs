@@ -35,7 +35,6 @@ namespace DG.Tweening
 		}
 
 		public void Play() { playing = true; }
-		public void Pause() { playing = false; }
 
 		internal float FullDuration
 		{

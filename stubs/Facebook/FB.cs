@@ -6,12 +6,10 @@ namespace Facebook.Unity
 	public static class FB
 	{
 		public static bool IsInitialized { get; private set; }
-		public static string AppId { get; private set; }
 
 		public static void Init(string appId, bool cookie, bool logging, bool status, bool xfbml, bool frictionlessRequests,
 			string authResponse, string javascriptSDKLocale, InitDelegate onInitComplete)
 		{
-			AppId = appId;
 			IsInitialized = true;
 			if (onInitComplete != null) onInitComplete();
 		}

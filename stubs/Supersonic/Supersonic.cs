@@ -24,7 +24,6 @@ namespace Supersonic
 	public class SupersonicPlacement
 	{
 		public string PlacementName;
-		public int RewardAmount = 1;
 	}
 
 	public static class SupersonicEvents

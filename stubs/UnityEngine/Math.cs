@@ -9,10 +9,6 @@ namespace UnityEngine
 
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
 
-		public static Vector2 zero { get { return new Vector2(0, 0); } }
-		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
-		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
 		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
 		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
 		public override string ToString() { return string.Format("({0:F1}, {1:F1})", x, y); }
@@ -23,7 +19,6 @@ namespace UnityEngine
 		public float x, y, z;
 
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-		public Vector3(float x, float y) { this.x = x; this.y = y; z = 0; }
 
 		public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
 		public static Vector3 one { get { return new Vector3(1, 1, 1); } }
@@ -44,10 +39,7 @@ namespace UnityEngine
 			this = m > 1e-5f ? this / m : zero;
 		}
 
-		public static Vector3 Normalize(Vector3 v) { return v.normalized; }
 		public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
-		public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
-		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
 		public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
@@ -133,19 +125,17 @@ namespace UnityEngine
 
 	public struct Matrix4x4
 	{
-		Vector3 _t;
 		Quaternion _r;
 		Vector3 _s;
 
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
 		{
 			Matrix4x4 m = new Matrix4x4();
-			m._t = pos; m._r = q; m._s = s;
+			m._r = q; m._s = s;
 			return m;
 		}
 
 		public Vector3 MultiplyVector(Vector3 v) { return _r * Vector3.Scale(_s, v); }
-		public Vector3 MultiplyPoint(Vector3 v) { return MultiplyVector(v) + _t; }
 	}
 
 	public struct Color
@@ -196,10 +186,8 @@ namespace UnityEngine
 		public static float Abs(float v) { return Math.Abs(v); }
 		public static float Sin(float v) { return (float)Math.Sin(v); }
 		public static float Cos(float v) { return (float)Math.Cos(v); }
-		public static float Sqrt(float v) { return (float)Math.Sqrt(v); }
 		public static int FloorToInt(float v) { return (int)Math.Floor(v); }
 		public static int RoundToInt(float v) { return (int)Math.Round(v); }
-		public static float Sign(float v) { return v >= 0 ? 1 : -1; }
 	}
 
 	public static class Random

@@ -371,7 +371,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		[NonSerialized] internal Transform parent_;
 		[NonSerialized] internal List<Transform> children = new List<Transform>();
@@ -396,8 +396,6 @@ namespace UnityEngine
 		{
 			return children.Find(c => c.gameObject.name == childName);
 		}
-
-		public Transform Find(string childName) { return FindChild(childName); }
 
 		public void SetParent(Transform newParent, bool worldPositionStays = true)
 		{
@@ -426,12 +424,6 @@ namespace UnityEngine
 			set { _localRotation = parent_ == null ? value : Quaternion.Inverse(parent_.rotation) * value; }
 		}
 
-		public Vector3 eulerAngles
-		{
-			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
-		}
-
 		internal Vector3 lossyScale
 		{
 			get { return parent_ == null ? _localScale : Vector3.Scale(parent_.lossyScale, _localScale); }
@@ -448,7 +440,6 @@ namespace UnityEngine
 
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 
-		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 	}
 
 	public class RectTransform : Transform

@@ -209,7 +209,6 @@ namespace UnityEngine
 	public class ParticleSystem : Component
 	{
 		bool _emitting = true;
-		public bool isPlaying { get; private set; }
 
 		public struct EmissionModule
 		{
@@ -224,7 +223,7 @@ namespace UnityEngine
 		public EmissionModule emission { get { return new EmissionModule { system = this }; } }
 
 		public void Simulate(float t, bool withChildren = true, bool restart = true) { }
-		public void Play() { isPlaying = true; }
+		public void Play() { }
 		public void Clear() { }
 	}
 
@@ -232,14 +231,12 @@ namespace UnityEngine
 	{
 		public float speed = 1f;
 		[NonSerialized] Dictionary<string, object> _parameters = new Dictionary<string, object>();
-		public string currentState { get; private set; }
 
 		public void SetBool(string name, bool value) { _parameters[name] = value; }
 		public bool GetBool(string name) { object v; return _parameters.TryGetValue(name, out v) && (bool)v; }
 		public void SetFloat(string name, float value) { _parameters[name] = value; }
-		public float GetFloat(string name) { object v; return _parameters.TryGetValue(name, out v) ? (float)v : 0f; }
 		public void SetTrigger(string name) { _parameters[name] = true; }
-		public void Play(string stateName, int layer = -1) { currentState = stateName; }
+		public void Play(string stateName, int layer = -1) { }
 	}
 
 	public class AudioSource : Behaviour
@@ -247,9 +244,7 @@ namespace UnityEngine
 		public float volume = 1f;
 		public float pitch = 1f;
 		public float time;
-		public int playCount { get; private set; }
-
-		public void Play() { playCount++; }
+		public void Play() { }
 	}
 
 	public class AudioHighPassFilter : Behaviour
