@@ -142,7 +142,7 @@ public class PlatformCoreTests : EngineTest
 	public void NotificationSecondsCountToItsDayAndTime()
 	{
 		DateTime due = DateTime.Now.AddDays(2).AddMinutes(30);
-		var notif = new LocalNotificationModel { NumberOfDaysBeforeNotif = 2, timeOfNotification = due.Hour + ":" + due.Minute };
+		var notif = new LocalNotificationModel { NumberOfDaysBeforeNotif = (due.Date - DateTime.Now.Date).Days, timeOfNotification = due.Hour + ":" + due.Minute };
 		Assert.InRange(notif.GetSecondsBeforeNotif(), (due - DateTime.Now).TotalSeconds - 61, (due - DateTime.Now).TotalSeconds);
 		notif.CreationDate = DateTime.Now.AddDays(-3);
 		Assert.True(notif.GetSecondsBeforeNotif() <= 0);
