@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// A local notification: that many days after it was made, at a time of day ("H:M").
+/// A local notification: that many days after the first time of day ("H:M") at or after its making.
 /// </summary>
 public class LocalNotificationModel
 {
@@ -18,7 +18,9 @@ public class LocalNotificationModel
 	public int GetSecondsBeforeNotif()
 	{
 		string[] time = timeOfNotification.Split(':');
-		DateTime dueDate = CreationDate.Date.AddDays(NumberOfDaysBeforeNotif).AddHours(int.Parse(time[0])).AddMinutes(int.Parse(time[1]));
+		DateTime dueDate = CreationDate.Date.AddHours(int.Parse(time[0])).AddMinutes(int.Parse(time[1]));
+		if (dueDate < CreationDate) dueDate = dueDate.AddDays(1);
+		dueDate = dueDate.AddDays(NumberOfDaysBeforeNotif);
 		return (int)Math.Floor((dueDate - DateTime.Now).TotalSeconds);
 	}
 }

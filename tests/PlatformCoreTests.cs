@@ -139,13 +139,12 @@ public class PlatformCoreTests : EngineTest
 	}
 
 	[Fact]
-	public void NotificationSecondsCountToItsDayAndTime()
+	public void NotificationIsScheduledAtItsDueDate()
 	{
-		DateTime due = DateTime.Now.AddDays(2).AddMinutes(30);
-		var notif = new LocalNotificationModel { NumberOfDaysBeforeNotif = (due.Date - DateTime.Now.Date).Days, timeOfNotification = due.Hour + ":" + due.Minute };
-		Assert.InRange(notif.GetSecondsBeforeNotif(), (due - DateTime.Now).TotalSeconds - 61, (due - DateTime.Now).TotalSeconds);
-		notif.CreationDate = DateTime.Now.AddDays(-3);
-		Assert.True(notif.GetSecondsBeforeNotif() <= 0);
+		StartPlatform();
+		DateTime due = DateTime.Now.AddDays(2);
+		HyperCubePlatform.Instance.AddNotification("later", due, "notif_come_back");
+		Assert.InRange(AndroidPhone.Scheduled[1002].Delay, (due - DateTime.Now).TotalSeconds - 61, (due - DateTime.Now).TotalSeconds);
 	}
 
 	[Fact]
