@@ -69,6 +69,7 @@ public class PlatformCoreTests : EngineTest
 		Assert.Equal("pickCoin", coins.Signal);
 
 		Cloud.SignIn(ok => { });
+		EngineHost.Step(0.02f);
 		var progression = HyperCubeSaveManager.Instance.GameSaveContainer.AchievementsProgression;
 		progression.UpdateAchievement("pickCoin", 30);
 		Assert.False(progression.IsAchievementCompleted("coins_50"));
@@ -92,6 +93,18 @@ public class PlatformCoreTests : EngineTest
 		progression.RefreshAchievementsComplitionOnSocialPlatforms();
 		Assert.Equal(100, Cloud.AchievementProgress["ach_coins_50"]);
 		Assert.Single(Cloud.AchievementProgress);
+	}
+
+	[Fact]
+	public void CompletedAchievementsAreSentAgainAtStart()
+	{
+		StartPlatform();
+		HyperCubeSaveManager.Instance.GameSaveContainer.AchievementsProgression.UpdateAchievement("pickCoin", 50);
+		HyperCubePlatform.Instance.SaveGame();
+
+		EngineHost.Reset(DataPath);
+		StartPlatform();
+		Assert.Equal(100, Cloud.AchievementProgress["ach_coins_50"]);
 	}
 
 	[Fact]

@@ -1,5 +1,5 @@
-// Stand-in for the CloudOnce game service (sign-in, achievements, leaderboards): the player signs in at
-// once; progress and best scores are kept in memory; overlays are "shown" by logging them.
+// Stand-in for the CloudOnce game service (sign-in, achievements, leaderboards): the player signs in, and
+// the service answers a frame later; progress and best scores are kept in memory; overlays are "shown" by logging them.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -18,9 +18,12 @@ namespace CloudOnce
 
 		public static void SignIn(Action<bool> callback)
 		{
-			IsSignedIn = true;
-			Debug.Log("[CloudOnce] signed in");
-			callback(true);
+			EngineHost.Schedule(1, () =>
+			{
+				IsSignedIn = true;
+				Debug.Log("[CloudOnce] signed in");
+				callback(true);
+			});
 		}
 
 		/// <summary>Refused while signed out.</summary>
