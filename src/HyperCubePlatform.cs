@@ -635,7 +635,7 @@ public class HyperCubePlatform : MonoBehaviour {
 		bool spaceActive = registry.Config.IsAdSpaceActive(adSpace);
 		
         
-        if ( spaceActive && AdsMediationManager.Instance.IsRewardedVideAvailable())
+        if ( spaceActive && AdsMediationManager.Instance.IsATAdAvailable())
         {
 			AdsMediationManager.Instance.DisplayATAd(RewardedVideoCB);			
             return true;

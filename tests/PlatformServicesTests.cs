@@ -115,6 +115,8 @@ public class PlatformServicesTests : EngineTest
 		HyperCubePlatform.Instance.HideAdBanner();
 		Assert.Null(BannerView.Shown);
 
+		// The trial is an AdTrial ad: it shows with no video available.
+		Agent.HasVideo = false;
 		bool? rewarded = null;
 		Assert.True(HyperCubePlatform.Instance.DisplayAdTrial("adtrial_bonus", (d, r) => rewarded = r));
 		RunUntil(() => rewarded.HasValue);
