@@ -1,6 +1,6 @@
 // Stand-in for the Android phone behind the bridge: the Unity player activity, the system services and
-// settings the game reads, and the game's native helper com.syvilia.hypercube.Utils. AndroidPhone holds
-// what the phone keeps, for the host and the tests.
+// settings the game reads, and the game's native helper. AndroidPhone holds what the phone keeps, for the
+// host and the tests.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -107,10 +107,12 @@ namespace UnityEngine.Android
 			if (instance == null) instance = new HyperCubeUtils();
 		}
 
-		/// <summary>As the phone's locale gives it, "en_US"; Java keeps the legacy code "in" for Indonesian.</summary>
+		/// <summary>As the phone's locale gives it, "en_US"; Java keeps the legacy code "in" for Indonesian.
+		/// A machine with no locale (the invariant culture) is a phone in "en_US".</summary>
 		public string GetLanguageCode()
 		{
 			CultureInfo culture = CultureInfo.CurrentCulture;
+			if (culture.Name.Length == 0) return "en_US";
 			string language = culture.TwoLetterISOLanguageName == "id" ? "in" : culture.TwoLetterISOLanguageName;
 			string region = culture.Name.Contains("-") ? culture.Name.Substring(culture.Name.LastIndexOf('-') + 1) : string.Empty;
 			return region.Length > 0 ? language + "_" + region : language;
