@@ -19,9 +19,10 @@ public static class ComponentsExample
 		prefab.SetActive(false);
 		EngineHost.AddResource("Effects/Spark", prefab);
 		GameObject spark = PoolManager.Instance.Instantiate("Effects/Spark", new Vector3(1, 2, 3), Quaternion.identity);
+		Vector3 issuedAt = spark.transform.localPosition;
 		PoolManager.Instance.Release(spark);
 		bool reused = PoolManager.Instance.Instantiate("Effects/Spark") == spark;
-		output.WriteLine("PoolManager: issued " + spark.name + " at " + new Vector3(1, 2, 3) + ", released it, and got the same object back: " + reused);
+		output.WriteLine("PoolManager: issued " + spark.name + " at " + issuedAt + ", released it, and got the same object back: " + reused);
 
 		// ProgressBar: 40% of a 100 wide bar, with 5 dents.
 		var barObject = new GameObject("Bar");

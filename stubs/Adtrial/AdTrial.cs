@@ -1,5 +1,5 @@
 // Stand-in for the AdTrial rewarded ad network (Adtrial): no ad is shown; a requested ad rewards the
-// player a frame later. Host switch: HasAd.
+// player a frame later. Switch the tests set: HasAd.
 using System;
 using UnityEngine;
 
@@ -14,7 +14,7 @@ namespace Adtrial
 
 		public static AdTrial Instance = new AdTrial();
 
-		/// <summary>Host switch: whether the network has an ad to show.</summary>
+		/// <summary>Switch the tests set: whether the network has an ad to show.</summary>
 		public static bool HasAd = true;
 
 		public bool Available { get { return true; } }

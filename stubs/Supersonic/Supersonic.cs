@@ -1,5 +1,5 @@
 // Stand-in for the Supersonic rewarded video and interstitial ad network (Supersonic): no ad is shown;
-// a "shown" ad raises its events over the following frames. Host switches: HasVideo, NextVideoClosedEarly.
+// a "shown" ad raises its events over the following frames. Switches the tests set: HasVideo, NextVideoClosedEarly.
 using System;
 using UnityEngine;
 
@@ -98,10 +98,10 @@ namespace Supersonic
 
 	public static class Agent
 	{
-		/// <summary>Host switch: whether the network has a video to show.</summary>
+		/// <summary>Switch the tests set: whether the network has a video to show.</summary>
 		public static bool HasVideo = true;
 
-		/// <summary>Host switch: the next video is closed before its end.</summary>
+		/// <summary>Switch the tests set: the next video is closed before its end.</summary>
 		public static bool NextVideoClosedEarly;
 
 		/// <summary>What was shown, for the host: "video PLACEMENT" or "interstitial PLACEMENT".</summary>

@@ -34,7 +34,7 @@ namespace UnityEngine.Android
 		/// <summary>The permissions the game holds.</summary>
 		public static HashSet<string> Permissions = new HashSet<string> { "android.permission.INTERNET" };
 
-		/// <summary>Host switches: a phone that gives no ANDROID_ID, or no MAC address.</summary>
+		/// <summary>Switches the tests set: a phone that gives no ANDROID_ID, or no MAC address.</summary>
 		public static bool HasAndroidId = true, HasMacAddress = true;
 
 		static readonly Dictionary<string, Type> Classes = new Dictionary<string, Type>
