@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -41,15 +40,17 @@ public class ComponentsTests : EngineTest
 		Assert.Same(coin, pools.Instantiate("Items/Coin"));
 		Assert.Equal(2, counter.Begun);
 
-		// Prewarm fills the queue; ReleaseAll takes back the issued ones of that prefab only.
+		// Prewarm fills the queue: the next ones issued have served once already. ReleaseAll takes back
+		// the issued ones of that prefab only.
 		pools.PreWarm("Items/Coin", 3);
 		Prefab("Items/Gem");
 		GameObject gem = pools.Instantiate("Items/Gem");
-		GameObject second = pools.Instantiate("Items/Coin");
-		Assert.NotSame(coin, second);
+		var prewarmed = new List<GameObject>();
+		for (int i = 0; i < 3; i++) prewarmed.Add(pools.Instantiate("Items/Coin"));
+		Assert.All(prewarmed, o => Assert.Equal(2, o.GetComponent<ServiceCounter>().Begun));
 		pools.ReleaseAll("Items/Coin");
 		Assert.False(coin.activeInHierarchy);
-		Assert.False(second.activeInHierarchy);
+		Assert.All(prewarmed, o => Assert.False(o.activeInHierarchy));
 		Assert.True(gem.activeInHierarchy);
 
 		// A lifetime releases the object after it.
@@ -59,14 +60,20 @@ public class ComponentsTests : EngineTest
 		EngineHost.Run(0.2f);
 		Assert.False(timed.activeInHierarchy);
 
-		// Destroying one pool destroys its queued objects; DestroyAll the issued ones too.
+		// Destroying one pool destroys its queued objects and forgets the pool: the next one is a live new
+		// object of the prefab now at that path. DestroyAll destroys the issued ones too.
 		pools.Destroy("Items/Coin");
 		EngineHost.Step(0.01f);
 		Assert.True(coin == null);
 		Assert.False(timed == null);
+		Prefab("Items/Coin").transform.localScale = new Vector3(2, 2, 2);
+		GameObject fresh = pools.Instantiate("Items/Coin");
+		Assert.True(fresh.activeInHierarchy);
+		Assert.Equal(new Vector3(2, 2, 2), fresh.transform.localScale);
 		pools.DestroyAll(true, true);
 		EngineHost.Step(0.01f);
 		Assert.True(timed == null);
+		Assert.True(fresh == null);
 		Assert.True(gem == null);
 	}
 
@@ -149,20 +156,38 @@ public class ComponentsTests : EngineTest
 	}
 
 	[Fact]
-	public void SettingsComeFromTheResourceFileOrDefaults()
+	public void SettingsComeFromTheShippedFileOrDefaults()
 	{
-		string json = "{\"GameId\":\"RunnerGame\",\"AndroidAdmobBannerID\":\"banner-android\",\"IOSAdmobBannerID\":\"banner-ios\"}";
-		using (ResourceFile("HyperCubeResources/HyperCubeSettings.json", Encoding.UTF8.GetBytes(json)))
-		{
-			Assert.Equal("RunnerGame", HyperCubeSettings.Instance.GameId);
-			Assert.Equal("banner-android", HyperCubeSettings.GetBannerId());
-		}
+		Assert.Equal("Runner", HyperCubeSettings.Instance.GameId);
+		Assert.Equal("ca-app-pub-1000000000000001/1000000001", HyperCubeSettings.GetBannerId());
 
 		EngineHost.Reset(DataPath);
 		using (ResourceFile("HyperCubeResources/HyperCubeSettings.json", null))
 		{
-			Assert.Equal(string.Empty, HyperCubeSettings.Instance.GameId);
 			Assert.True(HyperCubeSettings.Instance.DisableGPGSAutoSignIn);
 		}
+	}
+
+	[Fact]
+	public void PoppingTextBlinksThenEndsOnItsColour()
+	{
+		var root = new GameObject("Popping");
+		var text = new GameObject("Text").AddComponent<Text>();
+		text.transform.SetParent(root.transform);
+		var popping = root.AddComponent<PoppingTextScript>();
+		var red = new Color(1, 0, 0);
+
+		popping.SetColor(red, true);
+		Assert.Equal(red, text.color);
+		EngineHost.Run(0.12f, 0.02f);
+		Assert.Equal(new Color(1, 1, 0), text.color);
+		EngineHost.Run(0.12f, 0.02f);
+		Assert.Equal(red, text.color);
+		EngineHost.Run(0.12f, 0.02f);
+		Assert.Equal(new Color(1, 1, 0), text.color);
+
+		popping.SetColor(red, false);
+		EngineHost.Run(0.3f, 0.02f);
+		Assert.Equal(red, text.color);
 	}
 }

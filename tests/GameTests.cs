@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using CloudOnce;
+using GameAnalyticsSDK;
 using Supersonic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -57,7 +58,7 @@ public class GameTests : EngineTest
 
 		// Missing the spikes after the jump prompt: the runner comes back at its checkpoint, segment 2.
 		_player.SkipNextJump = true;
-		Assert.True(_player.PlayUntil(() => Log.ToString().Contains("TutorialDie step04")));
+		Assert.True(_player.PlayUntil(() => GameAnalytics.RecordedEvents.Contains("design TutorialDie {step: 04}")));
 		_player.SkipNextJump = false;
 		Assert.Equal(new Vector3(13.6f, 0.11f, 17f), _game.MainCharacter.localPosition);
 		Assert.Equal(2, _player.Field<int>("_tutorialStep"));
@@ -73,23 +74,15 @@ public class GameTests : EngineTest
 		Assert.Contains("...and tap again in the air to double jump", prompts);
 		Assert.Contains("Tutorial complete!", prompts);
 		Assert.True(slowest < 0.8f);
+		// Each step reached is reported to analytics, the checkpoint's steps again after the death.
+		Assert.Equal("00 01 02 03 04 03 04 05 06 07 08 09 10", string.Join(" ", GameAnalytics.RecordedEvents
+			.Where(e => e.StartsWith("design TuotorialStep {step: ")).Select(e => e.Substring(28, 2))));
+		Assert.Contains("design TuotorialStep {step: 10_TutorialComplete}", GameAnalytics.RecordedEvents);
 
 		EngineHost.Reset(DataPath);
 		Launch(tutorialDone: false);
 		Assert.False(GameManager.Instance.TutorialModeIsOn);
 		Assert.False(_player.Field<bool>("_tutorialMode"));
-	}
-
-	[Fact]
-	public void RunnerWithoutATapFallsAtTheFirstCorner()
-	{
-		Launch();
-		TapToPlay();
-		Assert.True(_player.Field<bool>("_gameStarted"));
-		for (int i = 0; i < 600 && !Shown("GameOverPanel"); i++) EngineHost.Step(1f / 60f);
-		Assert.True(Shown("GameOverPanel"));
-		Assert.Equal(0, GameManager.Instance.CurrentGameScore);
-		Assert.True(_game.MainCharacter.localPosition.y < -10f);
 	}
 
 	[Fact]

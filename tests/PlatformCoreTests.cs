@@ -5,7 +5,6 @@ using CloudOnce;
 using GameAnalyticsSDK;
 using UnityEngine;
 using UnityEngine.Android;
-using UnityEngine.UI;
 using Xunit;
 
 public class PlatformCoreTests : EngineTest
@@ -227,45 +226,5 @@ public class PlatformCoreTests : EngineTest
 		Assert.Contains("android.permission.CAMERA;granted", Log.ToString());
 		AndroidNativeProxy.Instance.CheckAndroidPermission("CAMERA");
 		Assert.Contains("Has permission : android.permission.CAMERA ? True", Log.ToString());
-	}
-
-	[Fact]
-	public void NotificationScheduledWithTheSettingsAndCancelled()
-	{
-		Platform();
-		HyperCubeSettings.Instance.EnableVibrationForNotifications = false;
-		HyperCubeSettings.Instance.EnableSoundForNotifications = true;
-		var notif = new LocalNotificationModel { Title = "T", BodyMessage = "B", NumberOfDaysBeforeNotif = 1, timeOfNotification = "12:0" };
-		NativeFeaturesManager.Instance.ScheduleLocalNotif(1000, notif);
-
-		AndroidPhone.Notification scheduled = AndroidPhone.Scheduled[1000];
-		Assert.False(scheduled.Vibration);
-		Assert.True(scheduled.Sound);
-		Assert.True(scheduled.Delay > 0);
-		AndroidNativeProxy.Instance.CancelScheduledLocalNotification(1000);
-		Assert.Empty(AndroidPhone.Scheduled);
-	}
-
-	[Fact]
-	public void PoppingTextBlinksThenEndsOnItsColour()
-	{
-		var root = new GameObject("Popping");
-		var text = new GameObject("Text").AddComponent<Text>();
-		text.transform.SetParent(root.transform);
-		var popping = root.AddComponent<PoppingTextScript>();
-		var red = new Color(1, 0, 0);
-
-		popping.SetColor(red, true);
-		Assert.Equal(red, text.color);
-		EngineHost.Run(0.12f, 0.02f);
-		Assert.Equal(new Color(1, 1, 0), text.color);
-		EngineHost.Run(0.12f, 0.02f);
-		Assert.Equal(red, text.color);
-		EngineHost.Run(0.12f, 0.02f);
-		Assert.Equal(new Color(1, 1, 0), text.color);
-
-		popping.SetColor(red, false);
-		EngineHost.Run(0.3f, 0.02f);
-		Assert.Equal(red, text.color);
 	}
 }

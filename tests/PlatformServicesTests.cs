@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Adtrial;
+using Billing;
 using CloudOnce;
 using Facebook.Unity;
 using GameAnalyticsSDK;
@@ -155,11 +158,16 @@ public class PlatformServicesTests : EngineTest
 	public void NotificationsAreAddedRemovedAndFollowTheSwitch()
 	{
 		StartPlatform();
+		HyperCubeSettings.Instance.EnableVibrationForNotifications = true;
+		HyperCubeSettings.Instance.EnableSoundForNotifications = false;
 		HyperCubePlatform.Instance.AddNotification("", DateTime.Now.AddDays(2), "notif_come_back");
 		Assert.Null(Registry.GameLocalNotifications);
 		HyperCubePlatform.Instance.AddNotification("bonus", DateTime.Now.AddDays(2).AddHours(1), "notif_come_back");
 		Assert.Equal(3, AndroidPhone.Scheduled.Count);
-		Assert.Equal("The boulder is still rolling. Come back and run!", AndroidPhone.Scheduled[1002].Message);
+		AndroidPhone.Notification bonus = AndroidPhone.Scheduled[1002];
+		Assert.Equal("The boulder is still rolling. Come back and run!", bonus.Message);
+		Assert.True(bonus.Vibration);
+		Assert.False(bonus.Sound);
 
 		// A past notification is dropped when they are registered again.
 		Registry.GameLocalNotifications.Add(new LocalNotificationModel { Id = "old", CreationDate = DateTime.Now.AddDays(-2) });
@@ -217,6 +225,47 @@ public class PlatformServicesTests : EngineTest
 		RunUntil(() => purchased.HasValue);
 		Assert.False(purchased.Value);
 		Assert.False(HyperCubePlatform.Instance.HasPurchaseNonConsumableOffer(noAds));
+
+		// Paid: only this test marks the product owned, in the store's own set; then it is restored.
+		var owned = (HashSet<string>)typeof(BillingClient).GetField("_owned", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		owned.Add(noAds.ProductId);
+		Assert.True(HyperCubePlatform.Instance.HasPurchaseNonConsumableOffer(noAds));
+		var restoredOffers = new List<Offer>();
+		HyperCubePlatform.Instance.RestoreNonConsumableOffers(o => restoredOffers.Add(o));
+		Assert.True(EngineHost.Click("MessageButton"));
+		Assert.Equal(new[] { noAds, null }, restoredOffers);
+	}
+
+	[Fact]
+	public void CrossPromoShowsOnceItsPlaysHavePassed()
+	{
+		StartPlatform();
+		bool? shown = null;
+		Assert.True(HyperCubePlatform.Instance.DisplayCrossPromoInterstitial(s => shown = s));
+		Assert.True(EngineHost.Click("CrossPromoOpenButton"));
+		Assert.True(shown.Value);
+		Assert.Contains("Application.OpenURL: https://store.example/apps/other-game", Log.ToString());
+
+		Assert.False(HyperCubePlatform.Instance.DisplayCrossPromoInterstitial(s => shown = s));
+		Assert.False(shown.Value);
+		Assert.False(GameObject.Find("CrossPromoPopup"));
+		Registry.LastPlayIdx += 2;
+		Assert.True(HyperCubePlatform.Instance.DisplayCrossPromoInterstitial(s => shown = s));
+		Assert.True(GameObject.Find("CrossPromoPopup"));
+	}
+
+	[Fact]
+	public void OverlaysSignInFirstWhenSignedOut()
+	{
+		HyperCubeSettings.Instance.DisableGPGSAutoSignIn = true;
+		StartPlatform();
+		Assert.False(Cloud.IsSignedIn);
+		HyperCubePlatform.Instance.DisplayAchievements();
+		EngineHost.Step(0.02f);
+		Assert.True(Cloud.IsSignedIn);
+		Assert.Contains("[CloudOnce] achievements overlay: 0 reported", Log.ToString());
+		HyperCubePlatform.Instance.ShowStoreLeaderBoard();
+		Assert.Contains("[CloudOnce] leaderboard leaderboard: best 0", Log.ToString());
 	}
 
 	[Fact]
