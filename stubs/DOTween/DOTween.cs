@@ -26,10 +26,9 @@ namespace DG.Tweening
 		internal object target;
 		internal Sequence owner;
 
-		public void Kill(bool complete = false)
+		public void Kill()
 		{
 			if (killed) return;
-			if (complete && !completed) Goto(FullDuration);
 			killed = true;
 			DOTween.Active.Remove(this);
 		}
@@ -317,14 +316,14 @@ namespace DG.Tweening
 		}
 
 		/// <summary>Kills the tweens of this transform; returns how many.</summary>
-		public static int DOKill(this Transform t, bool complete = false)
+		public static int DOKill(this Transform t)
 		{
 			int count = 0;
 			foreach (Tween tween in DOTween.Active.ToArray())
 			{
 				if (tween.target == (object)t)
 				{
-					tween.Kill(complete);
+					tween.Kill();
 					count++;
 				}
 			}

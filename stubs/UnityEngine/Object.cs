@@ -36,12 +36,7 @@ namespace UnityEngine
 		public static Object Instantiate(Object original, Transform parent) { return Clone(original, parent); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null); }
 
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Clone(original, null, o => { o.transform.localPosition = position; o.transform.localRotation = rotation; });
-		}
-
-		static Object Clone(Object original, Transform parent, Action<GameObject> place = null)
+		static Object Clone(Object original, Transform parent)
 		{
 			GameObject go = original as GameObject ?? (original as Component)?.gameObject;
 			if (go == null)
@@ -57,7 +52,6 @@ namespace UnityEngine
 			{
 				if (c is Component) ((Component)c).RemapFields(map);
 			}
-			if (place != null) place(clone);
 			if (parent != null) clone.transform.SetParent(parent, false);
 			clone.RefreshActivation();
 			return original is GameObject ? clone : (Object)map[original];
@@ -382,11 +376,7 @@ namespace UnityEngine
 		public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }
 		public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; } }
 		public Vector3 localScale { get { return _localScale; } set { _localScale = value; } }
-		public Vector3 localEulerAngles
-		{
-			get { return _localRotation.eulerAngles; }
-			set { _localRotation = Quaternion.Euler(value); }
-		}
+		public Vector3 localEulerAngles { set { _localRotation = Quaternion.Euler(value); } }
 
 		public Transform parent { get { return parent_; } set { SetParent(value, true); } }
 		public int childCount { get { return children.Count; } }

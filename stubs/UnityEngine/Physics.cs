@@ -5,7 +5,6 @@ namespace UnityEngine
 {
 	public class Collider : Component
 	{
-		public bool enabled = true;
 	}
 
 	public class BoxCollider : Collider
@@ -35,7 +34,7 @@ namespace UnityEngine
 				foreach (Component c in go.components)
 				{
 					var box = c as BoxCollider;
-					if (box == null || !box.enabled) continue;
+					if (box == null) continue;
 					Transform t = box.transform;
 					Vector3 localOrigin = t.InverseTransformPoint(origin) - box.center;
 					Vector3 localDir = t.InverseTransformPoint(origin + direction) - box.center - localOrigin;

@@ -42,7 +42,6 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		public bool enabled = true;
 		public Material sharedMaterial;
 		[NonSerialized] Material _instance;
 
@@ -100,9 +99,9 @@ namespace UnityEngine
 		}
 	}
 
-	public enum TextureFormat { RGB24, RGBA32, ARGB32 }
+	public enum TextureFormat { RGB24, RGBA32 }
 
-	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum FilterMode { Bilinear }
 
 	public class Texture : Object
 	{
