@@ -1,5 +1,6 @@
 // Stand-in for the CloudOnce game service (sign-in, achievements, leaderboards): the player signs in, and
-// the service answers a frame later; progress and best scores are kept in memory; overlays are "shown" by logging them.
+// the service answers a frame later; progress and best scores are kept in memory; overlays are "shown" by
+// logging them.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
