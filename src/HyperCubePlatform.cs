@@ -8,7 +8,7 @@ using SocialPlatforms;
 /// </summary>
 public class HyperCubePlatform : MonoBehaviour {
 
-	private static int CountOfModulesToLoad = 2;
+	private static int CountOfModulesToLoad = 3;
 	
 	private static bool _platformInitialized;
 	

@@ -29,11 +29,14 @@ public class PlatformServicesTests : EngineTest
 		Backend.BackendServer server = Server;
 		SceneBuilder.BuildPlatform();
 		int calls = 0;
-		HyperCubePlatform.Instance.InitPlatform(p => calls++);
+		string userAtCompletion = null;
+		HyperCubePlatform.Instance.InitPlatform(p => { calls++; userAtCompletion = Registry.Account.UserId; });
 		RunUntil(() => server.Saves.Count > 0);
 		EngineHost.Run(1f);
 
+		// Completion waits for all three modules, the backend's login included.
 		Assert.Equal(1, calls);
+		Assert.Equal("user1", userAtCompletion);
 		Assert.True(Agent.isRewardedVideoAvailable());
 		Assert.True(Cloud.IsSignedIn);
 		Assert.True(FB.IsInitialized);
