@@ -122,8 +122,8 @@ public class HyperCubeSaveManager
 
 	public void UpdateGameSave(HyperCubeGameSaveContainer gameSave)
 	{
-		//We can't update the GameSaveContainer = gameSave as it is used by unknown entities
-		_gameSaveContainer.HighScore = gameSave.HighScore;
+		//We can't update the GameSaveContainer = gameSave as it is used by unknown entities; reading it first loads it
+		GameSaveContainer.HighScore = gameSave.HighScore;
 		_gameSaveContainer.CurrencyAmount = gameSave.CurrencyAmount;			
 		_gameSaveContainer.PlayerValue = gameSave.PlayerValue;
 

@@ -285,6 +285,13 @@ public class PlatformServicesTests : EngineTest
 		HyperCubePlatform.Instance.SaveGame(true);
 		RunUntil(() => (long)HyperCubeSaveManager.Instance.GameSaveContainer.CurrencyAmount == 500);
 		Assert.Equal(100L, (long)HyperCubeSaveManager.Instance.GameSaveContainer.Stamp);
+
+		// A save from the server before the local one was ever read: the local one is loaded, then updated.
+		EngineHost.Reset(DataPath);
+		HyperCubeSaveManager.Instance.UpdateGameSave(new HyperCubeGameSaveContainer { CurrencyAmount = 700, Stamp = 101 });
+		EngineHost.Reset(DataPath);
+		Assert.Equal(700L, (long)HyperCubeSaveManager.Instance.GameSaveContainer.CurrencyAmount);
+		Assert.Equal(101L, (long)HyperCubeSaveManager.Instance.GameSaveContainer.Stamp);
 	}
 
 	[Fact]
