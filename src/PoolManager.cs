@@ -29,6 +29,11 @@ public class PoolManager
 	private Dictionary<GameObject, string> _issuedObjects = new Dictionary<GameObject, string>();
 
 	/// <summary>
+	/// The lifetime timers of issued objects, cancelled when the object is released.
+	/// </summary>
+	private Dictionary<GameObject, Tween> _lifeTimers = new Dictionary<GameObject, Tween>();
+
+	/// <summary>
 	/// Initializes a new instance of the <see cref="PoolManager"/> class.
 	///   Private constructor to fulfill singleton pattern
 	///   Creates the root for the pools.
@@ -108,7 +113,7 @@ public class PoolManager
 	public GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, float lifeTime)
 	{
 		GameObject res = Instantiate(prefabName, position, rotation);
-		DOVirtual.DelayedCall(lifeTime, () => { OnLifeTimeOver(res); }, true);
+		_lifeTimers[res] = DOVirtual.DelayedCall(lifeTime, () => { OnLifeTimeOver(res); }, true);
 		return res;
 	}
 
@@ -205,6 +210,13 @@ public class PoolManager
 	/// <param name="obj">Target GameObject</param>
 	public void Release(GameObject obj)
 	{
+		Tween lifeTimer = null;
+		if (_lifeTimers.TryGetValue(obj, out lifeTimer))
+		{
+			lifeTimer.Kill();
+			_lifeTimers.Remove(obj);
+		}
+
 		string prefabName = null;
 		if (!_issuedObjects.TryGetValue(obj, out prefabName))
 		{

@@ -59,6 +59,12 @@ public class ComponentsTests : EngineTest
 		Assert.True(timed.activeInHierarchy);
 		EngineHost.Run(0.2f);
 		Assert.False(timed.activeInHierarchy);
+		// Released by hand then issued again, it is not taken back by its first lifetime.
+		timed = pools.Instantiate("Items/Gem", Vector3.zero, Quaternion.identity, 1f);
+		pools.Release(timed);
+		Assert.Same(timed, pools.Instantiate("Items/Gem"));
+		EngineHost.Run(1.1f);
+		Assert.True(timed.activeInHierarchy);
 
 		// Destroying one pool destroys its queued objects and forgets the pool: the next one is a live new
 		// object of the prefab now at that path. DestroyAll destroys the issued ones too.
