@@ -125,7 +125,7 @@ public class AchievementsProgressionModel
 	private void ResetAchievement(Achievement achievement)
 	{
         CompletedAchievements.Remove(achievement.Id);
-		SocialPlatformsManager.Instance.ReportAchievementProgress(achievement.AndroidID, 0, null);        
+		SocialPlatformsManager.Instance.ReportAchievementProgress(Application.platform == RuntimePlatform.IPhonePlayer ? achievement.IosID : achievement.AndroidID, 0, null);        
 	}
 
     private void CompleteAchievement(Achievement achievement, bool register = true)
@@ -134,7 +134,7 @@ public class AchievementsProgressionModel
 		{
         	CompletedAchievements.Add(achievement.Id);
 		}
-		SocialPlatformsManager.Instance.ReportAchievementProgress(achievement.AndroidID, 100, null);
+		SocialPlatformsManager.Instance.ReportAchievementProgress(Application.platform == RuntimePlatform.IPhonePlayer ? achievement.IosID : achievement.AndroidID, 100, null);
         Debug.Log("<color=green>" + string.Format("Achievement completed : {0}", achievement.Id) + "</color>");
     }
 
