@@ -79,7 +79,7 @@ public class OptimizedTextureLoader : MonoBehaviour
 			var newSprite = Sprite.Create(
 				newTex,
 				new Rect(newRectX, newRectY, newRectW, newRectH),
-				sprite.pivot);
+				new Vector2(sprite.pivot.x / sprite.textureRect.width, sprite.pivot.y / sprite.textureRect.height));
 
 			img.sprite = newSprite;
 

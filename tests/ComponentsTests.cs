@@ -147,6 +147,7 @@ public class ComponentsTests : EngineTest
 		Assert.Equal(200f, known.sprite.textureRect.x);
 		Assert.Equal(100f, known.sprite.textureRect.y);
 		Assert.Equal(400f, known.sprite.textureRect.width);
+		Assert.Equal(new Vector2(200, 100), known.sprite.pivot);
 		Assert.Same(unknownSprite, unknown.sprite);
 		// The file is gone: the second request comes from the cache.
 		Assert.Same(loaded, OptimizedTextureLoader.GetCachedTexture("menu_tex", 1024, 1024));

@@ -197,11 +197,12 @@ namespace UnityEngine
 	{
 		public Texture2D texture { get; private set; }
 		public Rect textureRect { get; private set; }
+		/// <summary>In pixels from the rect's corner; Create takes it normalized to the rect.</summary>
 		public Vector2 pivot { get; private set; }
 
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
 		{
-			return new Sprite { texture = texture, textureRect = rect, pivot = pivot, name = texture.name };
+			return new Sprite { texture = texture, textureRect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), name = texture.name };
 		}
 	}
 
