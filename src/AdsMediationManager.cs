@@ -363,6 +363,7 @@ public class AdsMediationManager : MonoBehaviour
         }
         _interstitialCB = callback;
         _currentInterstitialPlacementId = placementId;
+        _interstitialDisplayed = false;
 
         HyperCubeCanvas.Instance.EnableBlackScreen(BlackScreenEnabledForInterstitial);
         SoundsManager.Instance.FadeOffMasterVolume();
@@ -389,7 +390,7 @@ public class AdsMediationManager : MonoBehaviour
         SoundsManager.Instance.FadeOnMasterVolume();
         if (_interstitialCB != null)
         {
-            _currentVideoPlacementId = null;
+            _currentInterstitialPlacementId = null;
             _interstitialCB(_interstitialDisplayed);
             _interstitialCB = null;
         }
@@ -400,6 +401,11 @@ public class AdsMediationManager : MonoBehaviour
     void InitBanner()
     {
         Debug.Log("Initializing banner");
+        if (_bannerView != null)
+        {
+            _bannerView.Hide();
+            _bannerView.Destroy();
+        }
         _bannerView = new BannerView(HyperCubeSettings.GetBannerId(), AdSize.SmartBanner, AdPosition.Bottom);
         _bannerView.OnAdLoaded += OnBannerLoaded;
         _bannerView.OnAdFailedToLoad += BannerFailedToLoad;
@@ -566,7 +572,7 @@ public class AdsMediationManager : MonoBehaviour
 
     public void DisplayATAd(HyperCubePlatform.RewardedVideoCallback callback)
     {
-        if (_ATCb != null && _videoCB != null)
+        if (_ATCb != null)
         {
             Debug.LogWarning("Ad of AT not cleared, wait for reinit before requesting another ad");
             return;
