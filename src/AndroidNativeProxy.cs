@@ -77,7 +77,8 @@ public class AndroidNativeProxy : MonoBehaviour
 				string macAdress = GetMACAdress();
 				//on Samsung note 2 (4.4.4), having no MAC adress available result in a macadress of ffffff
 				//we assume there is no such macadress. Same thing might happen with fake adress like 000000
-				if (string.IsNullOrEmpty(macAdress))
+				string macDigits = string.IsNullOrEmpty(macAdress) ? string.Empty : macAdress.Replace(":", string.Empty);
+				if (macDigits.Trim('f', 'F').Length == 0 || macDigits.Trim('0').Length == 0)
 				{
 					finalDeviceId = "cd9e459ea708a948d5c2f5a6ca8838cf";
 				}
