@@ -288,6 +288,7 @@ public class GamePlayScript : MonoBehaviour
             _isPaused = true;
             CharacterAnimator.speed = 0;
             DOTween.PauseAll();            
+            _musicFilterTween.Play();
         }
     }
 
@@ -1175,7 +1176,7 @@ public class GamePlayScript : MonoBehaviour
         float movingZ = 0.5f;
         if (_segmentsCount > 200 && UnityEngine.Random.value > 0.5f)
             movingZ = 0.15f;
-        if (_segmentsCount > 100 && UnityEngine.Random.value > 0.5f)
+        else if (_segmentsCount > 100 && UnityEngine.Random.value > 0.5f)
             movingZ = 0.25f;
 
         for (int i = 0; i < levelSegment.Blocks.Length; i++)
@@ -1543,7 +1544,7 @@ public class GamePlayScript : MonoBehaviour
         squashSeq = DOTween.Sequence();
         squashSeq.Append(MainCharacter.DOScale(new Vector3(_characterOriginalScale.x * xScale, _characterOriginalScale.y * yScale, _characterOriginalScale.z * xScale), squashDuration)
             .SetEase(Ease.OutQuad));
-        squashSeq.Append(MainCharacter.DOScale(_characterOriginalScale, squashDuration)
+        squashSeq.Append(MainCharacter.DOScale(_characterOriginalScale, relaxDuration)
             .SetEase(Ease.OutBounce));
     }
 
