@@ -113,7 +113,10 @@ public class PoolManager
 	public GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, float lifeTime)
 	{
 		GameObject res = Instantiate(prefabName, position, rotation);
-		_lifeTimers[res] = DOVirtual.DelayedCall(lifeTime, () => { OnLifeTimeOver(res); }, true);
+		if (res != null)
+		{
+			_lifeTimers[res] = DOVirtual.DelayedCall(lifeTime, () => { OnLifeTimeOver(res); }, true);
+		}
 		return res;
 	}
 
@@ -149,16 +152,16 @@ public class PoolManager
 		PooledRessource pool = GetPool(prefabName);
 		if (pool.pool.Count == 0)
 		{
-			result = GameObject.Instantiate(pool.ressource) as GameObject;
+			result = pool.ressource != null ? GameObject.Instantiate(pool.ressource) as GameObject : null;
 		}
 		else
 		{
 			result = pool.pool.Dequeue();
 		}
-		_issuedObjects[result] = prefabName;
 
 		if (result != null)
 		{
+			_issuedObjects[result] = prefabName;
 			result.transform.localPosition = position;
 			result.transform.localRotation = rotation;
 			result.transform.localScale = pool.ressource.transform.localScale;
