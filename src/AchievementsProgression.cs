@@ -84,12 +84,12 @@ public class AchievementsProgressionModel
                 {
                     if (allowLower || val > ach.Value)
                     {
-                        ach.Value = (long)val;
+                        ach.Value = val;
                     }
                 }
                 else
                 {
-                    ach.Value = (long)ach.Value + val;
+                    ach.Value = ach.Value + val;
                 }
                 foreach (Achievement achievement in AchievementsManager.Instance.Achievements)
                 {

@@ -84,7 +84,7 @@ public class AndroidNativeProxy : MonoBehaviour
 				}
 				else
 				{
-					finalDeviceId = macAdress.Replace(":", string.Empty);
+					finalDeviceId = macDigits;
 				}
 			}
 		}

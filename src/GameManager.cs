@@ -69,7 +69,7 @@ public class GameManager : MonoBehaviour
 
 	public void AddCurrency(int amount, bool save)
 	{
-		Save.CurrencyAmount = (long)Save.CurrencyAmount + amount;
+		Save.CurrencyAmount = Save.CurrencyAmount + amount;
 		if (save)
 		{
 			HyperCubeSaveManager.Instance.SaveToDisk();
@@ -112,7 +112,7 @@ public class GameManager : MonoBehaviour
 	/// </summary>
 	public void GameOver()
 	{
-		if (CurrentGameScore > (long)Save.HighScore)
+		if (CurrentGameScore > Save.HighScore)
 		{
 			Save.HighScore = CurrentGameScore;
 		}

@@ -494,7 +494,7 @@ public class GamePlayScript : MonoBehaviour
 
             
             var cp = Resources.Load(_instanciatedCharacter) as GameObject;
-            var cg = (Instantiate(cp)) as GameObject;
+            var cg = Instantiate(cp);
             MainCharacter = cg.transform;
             MainCharacter.SetParent(this.transform, false);
             CharacterAnimator = cg.GetComponent<Animator>();
@@ -902,7 +902,7 @@ public class GamePlayScript : MonoBehaviour
             }
         }
 
-        float time = (float)h * BlockSize / PlayerSpeed;
+        float time = h * BlockSize / PlayerSpeed;
         Vector3 pos2 = nextBlock.AssociatedBlock.transform.localPosition;
 
         pos2.y += 5;
@@ -933,7 +933,7 @@ public class GamePlayScript : MonoBehaviour
             BoulderTween.Insert(time * 0.5f, BoulderTransform.DOLocalMoveY(pos2.y, time * 0.5f).SetEase(Ease.InQuad));
         }
 
-        float step = time / (float)h;
+        float step = time / h;
         for (int i = 0; i < h; ++i)
         {
             var rot = (horizontalJump) ? Quaternion.Euler(90, 0, 0) : Quaternion.Euler(0, 0, -90);
@@ -954,7 +954,7 @@ public class GamePlayScript : MonoBehaviour
         {
             LevelSegment newSeg;
             
-            float progression = Mathf.Clamp01((float)_segmentsCount / 100f);
+            float progression = Mathf.Clamp01(_segmentsCount / 100f);
 
             if (UnityEngine.Random.value < Mathf.Lerp(0.5f, 0.15f, progression))
                 newSeg = LevelSegment.GenerateNew(min, max, false, CurrentBG == 3);
@@ -2056,7 +2056,7 @@ public class GamePlayScript : MonoBehaviour
 
         MainCharacter.localPosition = pos;
 
-        var mainCharacterViewport = (Camera.WorldToViewportPoint(pos));
+        var mainCharacterViewport = Camera.WorldToViewportPoint(pos);
 
         if (mainCharacterViewport.y < -0.15f)
         {
@@ -2227,7 +2227,7 @@ public class GamePlayScript : MonoBehaviour
         fireballPosition += segment.GoingRight ? new Vector3(0, 0, 15) : new Vector3(15, 0, 0);
         fireballPosition.y += 3.47f;
         FireBall.localPosition = fireballPosition;
-        FireBall.localScale = new UnityEngine.Vector3(segment.GoingRight ? 1f : -1f, 1, 1);
+        FireBall.localScale = new Vector3(segment.GoingRight ? 1f : -1f, 1, 1);
         FireBall.localEulerAngles = new Vector3(0, segment.GoingRight ? 0 : 90, 0);
         FireBall.gameObject.SetActive(true);
         PlaySound("FireBall", 0.35f, 0.9f);

@@ -386,20 +386,6 @@ public class HyperCubePlatform : MonoBehaviour {
 				
 		System.Collections.Generic.HashSet<int> ids = GetNotificationsToReset();
 		
-		int notificationID = 1000; //Abitrary starting value
-		System.Collections.Generic.List<LocalNotificationModel> gameNotifs = LocalRegistryManager.GetLocalRegistry().GameLocalNotifications;
-		System.Collections.Generic.List<LocalNotificationModel> configNotifs = LocalRegistryManager.GetLocalRegistry().Config.BaseLocalNotifications;
-		
-		if(configNotifs != null)
-		{
-			notificationID += configNotifs.Count;
-		}
-		
-		if(gameNotifs != null)
-		{
-			notificationID += gameNotifs.Count;
-		}
-		
 		foreach(int notifId in ids)
 		{
 			AndroidNativeProxy.Instance.CancelScheduledLocalNotification(notifId);
@@ -784,8 +770,6 @@ public class HyperCubePlatform : MonoBehaviour {
 	/// <param name="adClosedCallback">Ad closed callback.</param>
 	public bool DisplayRatingPopup(RewardedVideoCallback adClosedCallback , bool forceDisplay = false)
 	{
-		LocalRegistry registry = LocalRegistryManager.GetLocalRegistry();
-
         bool ratingRequired = RatingRequired();
 		
 		ratingRequired |= forceDisplay;
@@ -818,10 +802,7 @@ public class HyperCubePlatform : MonoBehaviour {
 		string userId = localRegistry.Account.UserId.ToString();
 		
 		
-		string extraData = null;
-		if (extraData == null) {
-			extraData = string.Empty;
-		}
+		string extraData = string.Empty;
 		string p = HypercubeUtils.GetCurrentPlateform();
 		string g = HyperCubeSettings.Instance.GameId;
 		string l = LocalizationManager.Instance.LanguageCodeSuffix;
@@ -866,7 +847,6 @@ public class HyperCubePlatform : MonoBehaviour {
     
     public void RestoreNonConsumableOffers(OfferRestoreDelegate callback)
     {
-        this._restoreCB = null;
         this._restoreCB = callback;
         countOfRestored = 0;
         HyperCubeCanvas.Instance.EnableBlackScreen(null);

@@ -101,7 +101,7 @@ public class HyperCubeSaveManager
 	{
         long stamp = -1;
         if (_gameSaveContainer != null) {
-            stamp = (long) _gameSaveContainer.Stamp;
+            stamp = _gameSaveContainer.Stamp;
         }
 		
 		_gameSaveContainer = new HyperCubeGameSaveContainer();

@@ -48,7 +48,7 @@ public class HyperCubeServerManager
 	public void SaveGameToBackend(CallbackInvoker.EventCallback callback)
 	{
 		HyperCubeGameSaveContainer save = HyperCubeSaveManager.Instance.GameSaveContainer;
-		save.Stamp = (long)save.Stamp + 1;
+		save.Stamp = save.Stamp + 1;
 		HyperCubeSaveManager.Instance.SaveToDisk();
 
 		JObject request = new JObject
@@ -61,7 +61,7 @@ public class HyperCubeServerManager
 			if (answer != null)
 			{
 				HyperCubeGameSaveContainer kept = answer["save"].ToObject<HyperCubeGameSaveContainer>(HypercubeUtils.GetSerializer());
-				if ((long)kept.Stamp > (long)HyperCubeSaveManager.Instance.GameSaveContainer.Stamp)
+				if (kept.Stamp > HyperCubeSaveManager.Instance.GameSaveContainer.Stamp)
 				{
 					Debug.Log("A newer save came from the backend");
 					HyperCubeSaveManager.Instance.UpdateGameSave(kept);

@@ -37,8 +37,7 @@ public class NativeFeaturesManager
 	/// </summary>
 	public string GetDeviceUID()
 	{
-		string uid = string.Empty;
-		uid = AndroidNativeProxy.Instance.GetUID();
+		string uid = AndroidNativeProxy.Instance.GetUID();
 
 		if (uid == "cd9e459ea708a948d5c2f5a6ca8838cf" || SystemInfo.deviceModel == "LOGICOM L-EMENT 741")
 		{
@@ -204,8 +203,7 @@ public class NativeFeaturesManager
 
 	public string GetDeviceLanguageCode()
 	{
-		string languageCode = null;
-		languageCode = AndroidNativeProxy.Instance.GetLanguageCode();
+		string languageCode = AndroidNativeProxy.Instance.GetLanguageCode();
 		// The legacy Indonesian code "in" (e.g. "in_ID") is replaced by "id" before the two-letter cut.
 		if (languageCode.ToLower().StartsWith("in")) //triggered by samsung s8 language
 		{

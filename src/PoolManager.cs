@@ -152,7 +152,7 @@ public class PoolManager
 		PooledRessource pool = GetPool(prefabName);
 		if (pool.pool.Count == 0)
 		{
-			result = pool.ressource != null ? GameObject.Instantiate(pool.ressource) as GameObject : null;
+			result = pool.ressource != null ? GameObject.Instantiate(pool.ressource) : null;
 		}
 		else
 		{
