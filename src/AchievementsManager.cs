@@ -26,10 +26,10 @@ public class AchievementsManager : MonoBehaviour {
 	}
 
     /// <summary>
-    /// Load loc content
+    /// Loads the achievements definition
     /// </summary>
     /// <returns></returns>
-    private IEnumerator LoadLocContentAsync()
+    private IEnumerator LoadAchievementsAsync()
     {
         ResourceRequest request = Resources.LoadAsync<TextAsset>("Achievements");
 
@@ -59,7 +59,7 @@ public class AchievementsManager : MonoBehaviour {
     public void LoadAchievementsDefinition(CallbackInvoker.EventCallback loadingCallback = null)
     {
         _loadingComplete = loadingCallback;
-        CallbackInvoker.Instance.StartCoroutine(LoadLocContentAsync());
+        CallbackInvoker.Instance.StartCoroutine(LoadAchievementsAsync());
     }
 
 	void LoadAchievementsDefinition(string achievementsData)

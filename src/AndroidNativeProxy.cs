@@ -194,7 +194,7 @@ public class AndroidNativeProxy : MonoBehaviour
 	public void AskForAndroidPermission(string permission)
 	{
 		// Takes the bare name and prefixes it, as CheckAndroidPermission does.
-		string[] t = new[] { "android.permission." + permission };
+		string[] permissions = new[] { "android.permission." + permission };
 		int requestCode = Mathf.FloorToInt(HypercubeUtils.RandomFloat(1000, 0));
 		using (AndroidJavaClass HyperCube = new AndroidJavaClass("com.syvilia.hypercube.Utils"))
 		{
@@ -203,7 +203,7 @@ public class AndroidNativeProxy : MonoBehaviour
 			{
 				// The answer is expected back through the object name and method name given here;
 				// OnRequestPermissionsResult below is that method.
-				instance.Call("AskForPermission", t, requestCode, "HyperCuberGO", "OnRequestPermissionsResult");
+				instance.Call("AskForPermission", permissions, requestCode, "HyperCuberGO", "OnRequestPermissionsResult");
 			}
 		}
 	}

@@ -1940,12 +1940,12 @@ public class GamePlayScript : MonoBehaviour
                 _currentBlock = blockScript.Block;
                 LevelSegment seg = blockScript.Block.Segment;
                 int segmentIdx = LevelSegments.IndexOf(seg);
-                int someScore = 0;
+                int blocksBehind = 0;
                 for (int i = 0; i < segmentIdx; ++i)
                 {
-                    someScore += LevelSegments[i].Blocks.Length;
+                    blocksBehind += LevelSegments[i].Blocks.Length;
                 }
-                if (someScore > 25)
+                if (blocksBehind > 25)
                 {
                     RemoveFirstSegment();
                     ExtendPath(50, 2, 5);
@@ -2095,7 +2095,7 @@ public class GamePlayScript : MonoBehaviour
 
     void CollectCoins(Vector3 pos, LevelSegment CurSegment)
     {
-        bool b = false;
+        bool collected = false;
         foreach (GameObject coin in CurSegment.Coins)
         {
             Vector3 coinPosDiff = pos;
@@ -2108,7 +2108,7 @@ public class GamePlayScript : MonoBehaviour
             {
                 coin.GetComponent<Animator>().SetBool("IsCollected", true);
                 GameManager.Instance.AddCurrency(1, false);
-                b = true;
+                collected = true;
                 HyperCubePlatform.Instance.ReportAchievementSignal("pickCoin", 1);
                 GameManager.Instance.UpdateMission("coins_char", 1, false, _instanciatedCharacter);
                 GameManager.Instance.UpdateMission("coins", 1);
@@ -2116,7 +2116,7 @@ public class GamePlayScript : MonoBehaviour
             }
         }
 
-        if (b)
+        if (collected)
             CurSegment.Coins.Clear();
     }
 
